@@ -1,6 +1,7 @@
 using Lucene.Net.Analysis;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Index;
 using Lucene.Net.Store;
@@ -47,7 +48,7 @@ namespace NCIndex
                 nettcpbinding.Security.Mode = System.ServiceModel.SecurityMode.None;
                 nettcpbinding.ReceiveTimeout = new System.TimeSpan(1, 0, 0, 0);
                 nettcpbinding.SendTimeout = new System.TimeSpan(1, 0, 0, 0);
-                nettcpbinding.ReliableSession.InactivityTimeout = new System.TimeSpan(1, 0, 0, 0);
+                if (nettcpbinding.ReliableSession != null) nettcpbinding.ReliableSession.InactivityTimeout = new System.TimeSpan(1, 0, 0, 0);
                 nettcpbinding.MaxReceivedMessageSize = 2147483647;
                 readerquotas = new System.Xml.XmlDictionaryReaderQuotas();
                 readerquotas.MaxStringContentLength = int.MaxValue;
@@ -82,7 +83,7 @@ namespace NCIndex
         private static Dictionary<string, string> PropertyTypes = new Dictionary<string, string>();
 
         //the index
-        public static System.IO.FileInfo INDEX_DIR = new System.IO.FileInfo(Properties.Settings.Default.INDEX_DIR); 
+        public static System.IO.DirectoryInfo INDEX_DIR = new System.IO.DirectoryInfo(Properties.Settings.Default.INDEX_DIR); 
         static Directory fdirectory = null;
 
         public static IndexWriter writer = null;
@@ -107,7 +108,7 @@ namespace NCIndex
                        "Info: NCIndex memory dir loaded", EventLogEntryType.Information);
 
             writer = new IndexWriter(FSDirectory.Open(INDEX_DIR),
-                    new StandardAnalyzer(Lucene.Net.Util.Version.LUCENE_CURRENT), false, IndexWriter.MaxFieldLength.UNLIMITED);
+                    new IndexWriterConfig(LuceneVersion.LUCENE_48, new StandardAnalyzer(LuceneVersion.LUCENE_48)));
 
             EventLog.WriteEntry("Application Error",
                        "Info: NCIndex writer initiated", EventLogEntryType.Information);
@@ -115,9 +116,9 @@ namespace NCIndex
 
         protected override void OnStop()
         {
-            if (reader != null) reader.Close();
-            if (writer != null) writer.Close();
-            if (fdirectory != null) fdirectory.Close();
+            if (reader != null) reader.Dispose();
+            if (writer != null) writer.Dispose();
+            if (fdirectory != null) fdirectory.Dispose();
         }
 
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
@@ -228,10 +229,9 @@ namespace NCIndex
                     key == "beds" || key == "baths" || key == "price" ||
                     key == "square_feet" || key == "year_built"))
                 {
-                    NumericField f = new NumericField(key, Lucene.Net.Documents.Field.Store.YES, true);
                     float parsedval = 0;
                     if (!float.TryParse(value, out parsedval)) parsedval = 0;
-                    f.SetFloatValue(parsedval);
+                    SingleField f = new SingleField(key, parsedval, Lucene.Net.Documents.Field.Store.YES);
                     doc.Add(f);
                 }
                 else
@@ -239,7 +239,7 @@ namespace NCIndex
                     {
                         DateTime dt;
                         if (!DateTime.TryParse(value, out dt)) dt = new DateTime(0);
-                        value = DateTools.DateToString(dt, DateTools.Resolution.HOUR);
+                        value = DateTools.DateToString(dt, DateResolution.HOUR);
                         doc.Add(new Lucene.Net.Documents.Field(key, value, Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.ANALYZED_NO_NORMS));
                     }
                     else
@@ -294,16 +294,16 @@ namespace NCIndex
             {
                 case "office": break;
                 case "agent": break;
-                default: reader = IndexReader.Open(FSDirectory.Open(INDEX_DIR), true); break;
+                default: reader = DirectoryReader.Open(FSDirectory.Open(INDEX_DIR)); break;
             }
             if (reader == null) return null;
 
             string privacy = "1";
-            Searcher searcher = new IndexSearcher(reader);
-            searcher.SetSimilarity(new Similarity());
-            Analyzer analyzer = new StandardAnalyzer(Lucene.Net.Util.Version.LUCENE_CURRENT);
+            IndexSearcher searcher = new IndexSearcher(reader);
+            searcher.Similarity = new Similarity();
+            Analyzer analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
 
-            QueryParser parser = new QueryParser("content", analyzer);
+            QueryParser parser = new QueryParser(LuceneVersion.LUCENE_48, "content", analyzer);
             Query q = null;
             BooleanQuery bq = new BooleanQuery(); //list of all needed conditions
 
@@ -332,9 +332,9 @@ namespace NCIndex
                         regionid = val;
                         conditions += "<br/>regionid:" + val + " (must)";
 
-                        QueryParser parser2 = new QueryParser("regionids", analyzer);
+                        QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, "regionids", analyzer);
                         Query q2 = parser2.Parse(val);
-                        bq.Add(q2, BooleanClause.Occur.MUST);
+                        bq.Add(q2, Occur.MUST);
                     }
                     else
                     {
@@ -343,9 +343,9 @@ namespace NCIndex
                             val = "\"" + val.Replace(",", "") + "\"~999";
                             conditions += "<br/>regiontext:" + val + " (must)";
 
-                            QueryParser parser2 = new QueryParser("regiontext", analyzer);
+                            QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, "regiontext", analyzer);
                             Query q2 = parser2.Parse(val);
-                            bq.Add(q2, BooleanClause.Occur.MUST);
+                            bq.Add(q2, Occur.MUST);
 
                         }
                         else
@@ -360,9 +360,9 @@ namespace NCIndex
 
                                 conditions += "<br/>listing_type:" + val + " (must)";
 
-                                QueryParser parser2 = new QueryParser("listing_type", analyzer);
+                                QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, "listing_type", analyzer);
                                 Query q2 = parser2.Parse(val);
-                                bq.Add(q2, BooleanClause.Occur.MUST);
+                                bq.Add(q2, Occur.MUST);
 
                             }
                             else
@@ -385,17 +385,17 @@ namespace NCIndex
                                     if (!float.TryParse(To, out to)) to = 10000000000000;//max
 
                                     conditions += "<br/>" + k + ":{" + From + " TO " + To + "} (must)";
-                                    Lucene.Net.Search.Query r = NumericRangeQuery.NewFloatRange(fieldname, from, to, true, true);
-                                    bq.Add(r, BooleanClause.Occur.MUST);
+                                    Lucene.Net.Search.Query r = NumericRangeQuery.NewSingleRange(fieldname, from, to, true, true);
+                                    bq.Add(r, Occur.MUST);
                                 }
                                 else
                                 {
                                     if ((searchtype != "property" && key == "active")) continue;
 
                                     //everything else, add query
-                                    QueryParser parser2 = new QueryParser(key, analyzer);
+                                    QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, key, analyzer);
                                     Query q2 = parser2.Parse("\"" + val + "\"");
-                                    bq.Add(q2, BooleanClause.Occur.MUST);
+                                    bq.Add(q2, Occur.MUST);
 
                                     conditions += "<br/>" + key + ":\"" + val + "\" (must)";
 
@@ -410,8 +410,8 @@ namespace NCIndex
             if (plainquery.Trim() != "")
             {
                 q = parser.Parse(plainquery);
-                bq.Add(q, BooleanClause.Occur.SHOULD);
-                bq.SetMinimumNumberShouldMatch(1);
+                bq.Add(q, Occur.SHOULD);
+                bq.MinimumNumberShouldMatch = 1;
             }
 
 
@@ -425,26 +425,26 @@ namespace NCIndex
 
             int toshow = page * perpage * 10;
             if (toshow > 10000 || toshow < 0) toshow = 10000;//if page is not valid
-            TopDocsCollector result = null;
+            ITopDocsCollector result = null;
             if (string.IsNullOrEmpty(sortby) || sortby == "relevancy")
             {
-                result = TopScoreDocCollector.create(toshow, true);
+                result = TopScoreDocCollector.Create(toshow, true);
             }
             else
             {
-                result = TopScoreDocCollector.create(toshow, false);
+                result = TopScoreDocCollector.Create(toshow, false);
 
                 Sort sort = new Sort(
-                    new SortField(sortby.ToLower(), SortField.FLOAT, (sortorder.ToLower() == "_desc") ? true : false)
+                    new SortField(sortby.ToLower(), SortFieldType.SINGLE, (sortorder.ToLower() == "_desc") ? true : false)
                     );
-                result = TopFieldCollector.create(sort, 1000, false, false, false, false);
+                result = TopFieldCollector.Create(sort, 1000, false, false, false, false);
 
             }
 
             searcher.Search(bq, result);
 
-            ScoreDoc[] hits = result.TopDocs().scoreDocs;
-            int count = result.GetTotalHits();
+            ScoreDoc[] hits = result.GetTopDocs().ScoreDocs;
+            int count = result.TotalHits;
 
             start_index = (page - 1) * perpage;
             if (start_index >= hits.Length) start_index = Math.Max(hits.Length - perpage, 0);
@@ -463,13 +463,13 @@ namespace NCIndex
                 DataRow newrow = resulttable.NewRow();
                 resulttable.Rows.Add(newrow);
 
-                int docId = hits[i].doc;
+                int docId = hits[i].Doc;
                 Document d = searcher.Doc(docId);
 
-                System.Collections.IList fields = d.GetFields();
+                IList<IIndexableField> fields = d.Fields;
 
                 newrow["index"] = i;
-                newrow["relevancy"] = hits[i].score;
+                newrow["relevancy"] = hits[i].Score;
                 StringBuilder sb = new StringBuilder();
 
                 for (int j = 0; j < fields.Count; j++)
@@ -478,16 +478,16 @@ namespace NCIndex
                     Field f = (Field)fields[j];
 
                     sb.Append("\"");
-                    sb.Append(f.Name());
+                    sb.Append(f.Name);
                     sb.Append("\":\"");
-                    if (f.Name() == "price")
+                    if (f.Name == "price")
                     {
                         double num = 0;
-                        Double.TryParse(f.StringValue(), out num);
+                        Double.TryParse(f.GetStringValue(), out num);
                         sb.Append(num);
                     }
                     else
-                        sb.Append(f.StringValue().Replace("\\", "\\\\").Replace("\"", "\\\"")
+                        sb.Append(f.GetStringValue().Replace("\\", "\\\\").Replace("\"", "\\\"")
                                                    .Replace("'", "&quot;")
                                                    .Replace("\r\n", "<br/>")
                                                     .Replace("\\r\\n", "<br/>")
@@ -524,7 +524,7 @@ namespace NCIndex
         #endregion
     }
 
-    public class Similarity : Lucene.Net.Search.DefaultSimilarity
+    public class Similarity : Lucene.Net.Search.Similarities.DefaultSimilarity
     {
         public override float Tf(float freq)
         {

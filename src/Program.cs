@@ -11,7 +11,7 @@ using Lucene.Net.Documents;
 using Lucene.Net.Search;
 using Lucene.Net.QueryParsers;
 
-using Lucene.Net.Search.Function;
+using Lucene.Net.Queries.Function;
 
 
 namespace NCIndex
