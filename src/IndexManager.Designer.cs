@@ -162,6 +162,7 @@ namespace NCIndex
                 line = s;
                 ProccessListingLine(line);
             }
+            writer.Commit();
         }
 
         // process row , add to index
@@ -284,6 +285,7 @@ namespace NCIndex
             {
                 case "listing": ProccessListingLine(itemfields); break;
             }
+            writer.Commit();
             return StatUtil.OKDataset();
         }
 
