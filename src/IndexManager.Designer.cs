@@ -112,6 +112,8 @@ namespace NCIndex
 
             EventLog.WriteEntry("Application Error",
                        "Info: NCIndex writer initiated", EventLogEntryType.Information);
+
+            backgroundWorker1.RunWorkerAsync();
         }
 
         protected override void OnStop()
@@ -134,6 +136,7 @@ namespace NCIndex
                         try
                         {
                             ProccessListingsFile(tmpFilename);
+                            System.IO.File.Delete(tmpFilename);
                         }
                         catch (Exception ex2) {
                             LogToEventLog(ex2, EventLogEntryType.Error);
@@ -520,8 +523,18 @@ namespace NCIndex
 
         private void InitializeComponent()
         {
+            this.backgroundWorker1 = new System.ComponentModel.BackgroundWorker();
+            // 
+            // backgroundWorker1
+            // 
+            this.backgroundWorker1.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker1_DoWork);
+            // 
+            // IndexManager
+            // 
             this.ServiceName = "NCIndex";
         }
+
+        private System.ComponentModel.BackgroundWorker backgroundWorker1;
 
         #endregion
     }
