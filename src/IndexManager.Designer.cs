@@ -95,7 +95,7 @@ namespace NCIndex
             PropertyTypes.Add("Investment", "\"Multi-Unit\" OR \"Apartment\"");
             PropertyTypes.Add("Land", "\"Land\" OR \"Farm\"");
             PropertyTypes.Add("Recreational", "\"Recreational\" OR \"Fractional Interest\"");
-            PropertyTypes.Add("\"Fractional-Interest\"", "\"Fractional Interest\"");
+            PropertyTypes.Add("Fractional-Interest", "\"Fractional Interest\"");
 
             EventLog.WriteEntry("Application Error",
                         "Info: NCIndex stated", EventLogEntryType.Information);
@@ -151,6 +151,8 @@ namespace NCIndex
                 }
                 catch (Exception ex)
                 {
+                    LogToEventLog(ex, EventLogEntryType.Error);
+                    Thread.Sleep(1000);
                 }
                 Thread.Sleep(0);
             }
@@ -178,7 +180,7 @@ namespace NCIndex
             {
                 key = elements[x].ToLower();
                 value = elements[x + 1];
-                if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(key))
+                if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(value))
                 {
                     if (key.StartsWith("sq")) key = "square_feet";
                     if (key.StartsWith("mls")) key = "mls_id";                    
@@ -294,7 +296,7 @@ namespace NCIndex
 
         internal static DataSet Search(string searchtype, string plainquery, Dictionary<string, string> Filters, string sortby, string sortorder, int page, int perpage)
         {
-            IndexReader reader = null;
+            DirectoryReader reader = null;
             switch (searchtype)
             {
                 case "office": break;
@@ -302,70 +304,55 @@ namespace NCIndex
                 default: reader = DirectoryReader.Open(FSDirectory.Open(INDEX_DIR)); break;
             }
             if (reader == null) return null;
-
-            string privacy = "1";
-            IndexSearcher searcher = new IndexSearcher(reader);
-            searcher.Similarity = new Similarity();
-            Analyzer analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
-
-            QueryParser parser = new QueryParser(LuceneVersion.LUCENE_48, "content", analyzer);
-            Query q = null;
-            BooleanQuery bq = new BooleanQuery(); //list of all needed conditions
-
-            string conditions = "";
-            bool regionidexists = false;
-            string regionid = "";
-            List<string> done = new List<string>();
-            foreach (string key in Filters.Keys)
+            try
             {
-                string k = key.ToLower();
 
-                string val = Filters[key].Trim();
+                string privacy = "1";
+                IndexSearcher searcher = new IndexSearcher(reader);
+                searcher.Similarity = new Similarity();
+                Analyzer analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
 
-                if (string.IsNullOrEmpty(val) || val.ToLower() == "any") continue;
+                QueryParser parser = new QueryParser(LuceneVersion.LUCENE_48, "content", analyzer);
+                Query q = null;
+                BooleanQuery bq = new BooleanQuery(); //list of all needed conditions
 
-                if (k == "page" || k == "mapstate" || k == "perpage" || k == "searchtype" || k == "q" || k == "ts" || val == "" || val.ToLower() == "any") continue;
-
-                //everything but ids, sort type, page number, etc
-                if (k != "cb" && k != "sort" && k != "q" && k != "ts" && val != "" && val.ToLower() != "any")
+                string conditions = "";
+                bool regionidexists = false;
+                string regionid = "";
+                List<string> done = new List<string>();
+                foreach (string key in Filters.Keys)
                 {
-                    if (k == "regionid")
-                    {
-                        regionidexists = true;
+                    string k = key.ToLower();
 
-                        if (val.Contains("_")) val = val.Split('_')[1];
-                        regionid = val;
-                        conditions += "<br/>regionid:" + val + " (must)";
+                    string val = Filters[key].Trim();
 
-                        QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, "regionids", analyzer);
-                        Query q2 = parser2.Parse(val);
-                        bq.Add(q2, Occur.MUST);
-                    }
-                    else
+                    if (string.IsNullOrEmpty(val) || val.ToLower() == "any") continue;
+
+                    if (k == "page" || k == "mapstate" || k == "perpage" || k == "searchtype" || k == "q" || k == "ts" || val == "" || val.ToLower() == "any") continue;
+
+                    //everything but ids, sort type, page number, etc
+                    if (k != "cb" && k != "sort" && k != "q" && k != "ts" && val != "" && val.ToLower() != "any")
                     {
-                        if (k == "regiontext")
+                        if (k == "regionid")
                         {
-                            val = "\"" + val.Replace(",", "") + "\"~999";
-                            conditions += "<br/>regiontext:" + val + " (must)";
+                            regionidexists = true;
 
-                            QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, "regiontext", analyzer);
+                            if (val.Contains("_")) val = val.Split('_')[1];
+                            regionid = val;
+                            conditions += "<br/>regionid:" + val + " (must)";
+
+                            QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, "regionids", analyzer);
                             Query q2 = parser2.Parse(val);
                             bq.Add(q2, Occur.MUST);
-
                         }
                         else
                         {
-
-
-                            if (k == "listing_type")
+                            if (k == "regiontext")
                             {
-                                if (searchtype != "property") continue;
-                                if (PropertyTypes.ContainsKey(val))
-                                    val = PropertyTypes[val];
+                                val = "\"" + QueryParser.Escape(val.Replace(",", "")) + "\"~999";
+                                conditions += "<br/>regiontext:" + val + " (must)";
 
-                                conditions += "<br/>listing_type:" + val + " (must)";
-
-                                QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, "listing_type", analyzer);
+                                QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, "regiontext", analyzer);
                                 Query q2 = parser2.Parse(val);
                                 bq.Add(q2, Occur.MUST);
 
@@ -373,141 +360,164 @@ namespace NCIndex
                             else
                             {
 
-                                if (k.StartsWith("from_") || k.StartsWith("to_"))
+
+                                if (k == "listing_type")
                                 {
-                                    string fieldname = k.Substring(k.IndexOf('_') + 1); //beds,baths,price..
-                                    if (done.Contains(fieldname)) continue;
-                                    done.Add(fieldname);
-                                    string From = Filters.ContainsKey("from_" + fieldname) ? Filters["from_" + fieldname] : "";
-                                    string To = Filters.ContainsKey("to_" + fieldname) ? Filters["to_" + fieldname] : "";
+                                    if (searchtype != "property") continue;
+                                    if (PropertyTypes.ContainsKey(val))
+                                        val = PropertyTypes[val];
 
-                                    if ((string.IsNullOrEmpty(From) || From.ToLower() == "any") && (string.IsNullOrEmpty(To) || To.ToLower() == "any")) continue;
-                                    if (string.IsNullOrEmpty(From) || From.ToLower() == "any") From = "0";
-                                    if (string.IsNullOrEmpty(To) || To.ToLower() == "any") To = "9999999999999";
+                                    conditions += "<br/>listing_type:" + val + " (must)";
 
-                                    float from = 0, to = 0;
-                                    if (!float.TryParse(From, out from)) from = 0;
-                                    if (!float.TryParse(To, out to)) to = 10000000000000;//max
+                                    QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, "listing_type", analyzer);
+                                    Query q2 = parser2.Parse(val);
+                                    bq.Add(q2, Occur.MUST);
 
-                                    conditions += "<br/>" + k + ":{" + From + " TO " + To + "} (must)";
-                                    Lucene.Net.Search.Query r = NumericRangeQuery.NewSingleRange(fieldname, from, to, true, true);
-                                    bq.Add(r, Occur.MUST);
                                 }
                                 else
                                 {
-                                    if ((searchtype != "property" && key == "active")) continue;
 
-                                    //everything else, add query
-                                    QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, key, analyzer);
-                                    Query q2 = parser2.Parse("\"" + val + "\"");
-                                    bq.Add(q2, Occur.MUST);
+                                    if (k.StartsWith("from_") || k.StartsWith("to_"))
+                                    {
+                                        string fieldname = k.Substring(k.IndexOf('_') + 1); //beds,baths,price..
+                                        if (done.Contains(fieldname)) continue;
+                                        done.Add(fieldname);
+                                        string From = Filters.ContainsKey("from_" + fieldname) ? Filters["from_" + fieldname] : "";
+                                        string To = Filters.ContainsKey("to_" + fieldname) ? Filters["to_" + fieldname] : "";
 
-                                    conditions += "<br/>" + key + ":\"" + val + "\" (must)";
+                                        if ((string.IsNullOrEmpty(From) || From.ToLower() == "any") && (string.IsNullOrEmpty(To) || To.ToLower() == "any")) continue;
+                                        if (string.IsNullOrEmpty(From) || From.ToLower() == "any") From = "0";
+                                        if (string.IsNullOrEmpty(To) || To.ToLower() == "any") To = "9999999999999";
 
+                                        float from = 0, to = 0;
+                                        if (!float.TryParse(From, out from)) from = 0;
+                                        if (!float.TryParse(To, out to)) to = 10000000000000;//max
+
+                                        conditions += "<br/>" + k + ":{" + From + " TO " + To + "} (must)";
+                                        Lucene.Net.Search.Query r = NumericRangeQuery.NewSingleRange(fieldname, from, to, true, true);
+                                        bq.Add(r, Occur.MUST);
+                                    }
+                                    else
+                                    {
+                                        if ((searchtype != "property" && key == "active")) continue;
+
+                                        //everything else, add query
+                                        QueryParser parser2 = new QueryParser(LuceneVersion.LUCENE_48, key, analyzer);
+                                        Query q2 = parser2.Parse("\"" + QueryParser.Escape(val) + "\"");
+                                        bq.Add(q2, Occur.MUST);
+
+                                        conditions += "<br/>" + key + ":\"" + val + "\" (must)";
+
+                                    }
                                 }
                             }
                         }
                     }
                 }
-            }
 
 
-            if (plainquery.Trim() != "")
-            {
-                q = parser.Parse(plainquery);
-                bq.Add(q, Occur.SHOULD);
-                bq.MinimumNumberShouldMatch = 1;
-            }
-
-
-            DataSet retvalue = new DataSet();
-
-            DateTime start = DateTime.Now;
-            int start_index = 0;
-            int to_index = 10;
-
-
-
-            int toshow = page * perpage * 10;
-            if (toshow > 10000 || toshow < 0) toshow = 10000;//if page is not valid
-            ITopDocsCollector result = null;
-            if (string.IsNullOrEmpty(sortby) || sortby == "relevancy")
-            {
-                result = TopScoreDocCollector.Create(toshow, true);
-            }
-            else
-            {
-                result = TopScoreDocCollector.Create(toshow, false);
-
-                Sort sort = new Sort(
-                    new SortField(sortby.ToLower(), SortFieldType.SINGLE, (sortorder.ToLower() == "_desc") ? true : false)
-                    );
-                result = TopFieldCollector.Create(sort, 1000, false, false, false, false);
-
-            }
-
-            searcher.Search(bq, result);
-
-            ScoreDoc[] hits = result.GetTopDocs().ScoreDocs;
-            int count = result.TotalHits;
-
-            start_index = (page - 1) * perpage;
-            if (start_index >= hits.Length) start_index = Math.Max(hits.Length - perpage, 0);
-            to_index = start_index + perpage;
-
-
-            DataTable resulttable = new DataTable();
-            resulttable.TableName = "results";
-            retvalue.Tables.Add(resulttable);
-            resulttable.Columns.Add("index");
-            resulttable.Columns.Add("relevancy");
-            resulttable.Columns.Add("fields");
-
-            for (int i = start_index; i < hits.Length && i < to_index; i++)
-            {
-                DataRow newrow = resulttable.NewRow();
-                resulttable.Rows.Add(newrow);
-
-                int docId = hits[i].Doc;
-                Document d = searcher.Doc(docId);
-
-                IList<IIndexableField> fields = d.Fields;
-
-                newrow["index"] = i;
-                newrow["relevancy"] = hits[i].Score;
-                StringBuilder sb = new StringBuilder();
-
-                for (int j = 0; j < fields.Count; j++)
+                if (plainquery.Trim() != "")
                 {
-
-                    Field f = (Field)fields[j];
-
-                    sb.Append("\"");
-                    sb.Append(f.Name);
-                    sb.Append("\":\"");
-                    if (f.Name == "price")
-                    {
-                        double num = 0;
-                        Double.TryParse(f.GetStringValue(), out num);
-                        sb.Append(num);
-                    }
-                    else
-                        sb.Append(f.GetStringValue().Replace("\\", "\\\\").Replace("\"", "\\\"")
-                                                   .Replace("'", "&quot;")
-                                                   .Replace("\r\n", "<br/>")
-                                                    .Replace("\\r\\n", "<br/>")
-                                                   .Replace("\n", "<br/>")
-                                                   .Replace("\r", "<br/>"));
-
-                    sb.Append("\"");
-                    if (j != fields.Count - 1) sb.Append(",");
+                    q = parser.Parse(plainquery);
+                    bq.Add(q, Occur.SHOULD);
+                    bq.MinimumNumberShouldMatch = 1;
                 }
 
-                newrow["fields"] = sb.ToString();
 
+                DataSet retvalue = new DataSet();
+
+                DateTime start = DateTime.Now;
+                int start_index = 0;
+                int to_index = 10;
+
+
+
+                int toshow = page * perpage * 10;
+                if (toshow > 10000 || toshow < 0) toshow = 10000;//if page is not valid
+                ITopDocsCollector result = null;
+                if (string.IsNullOrEmpty(sortby) || sortby == "relevancy")
+                {
+                    result = TopScoreDocCollector.Create(toshow, true);
+                }
+                else
+                {
+                    result = TopScoreDocCollector.Create(toshow, false);
+
+                    Sort sort = new Sort(
+                        new SortField(sortby.ToLower(), SortFieldType.SINGLE, (sortorder.ToLower() == "_desc") ? true : false)
+                        );
+                    result = TopFieldCollector.Create(sort, toshow, false, false, false, false);
+
+                }
+
+                searcher.Search(bq, result);
+
+                ScoreDoc[] hits = result.GetTopDocs().ScoreDocs;
+                int count = result.TotalHits;
+
+                start_index = (page - 1) * perpage;
+                if (start_index >= hits.Length) start_index = Math.Max(hits.Length - perpage, 0);
+                to_index = start_index + perpage;
+
+
+                DataTable resulttable = new DataTable();
+                resulttable.TableName = "results";
+                retvalue.Tables.Add(resulttable);
+                resulttable.Columns.Add("index");
+                resulttable.Columns.Add("relevancy");
+                resulttable.Columns.Add("fields");
+
+                for (int i = start_index; i < hits.Length && i < to_index; i++)
+                {
+                    DataRow newrow = resulttable.NewRow();
+                    resulttable.Rows.Add(newrow);
+
+                    int docId = hits[i].Doc;
+                    Document d = searcher.Doc(docId);
+
+                    IList<IIndexableField> fields = d.Fields;
+
+                    newrow["index"] = i;
+                    newrow["relevancy"] = hits[i].Score;
+                    StringBuilder sb = new StringBuilder();
+
+                    for (int j = 0; j < fields.Count; j++)
+                    {
+
+                        Field f = (Field)fields[j];
+
+                        sb.Append("\"");
+                        sb.Append(f.Name);
+                        sb.Append("\":\"");
+                        if (f.Name == "price")
+                        {
+                            double num = 0;
+                            Double.TryParse(f.GetStringValue(), out num);
+                            sb.Append(num);
+                        }
+                        else
+                            sb.Append(f.GetStringValue().Replace("\\", "\\\\").Replace("\"", "\\\"")
+                                                       .Replace("'", "&quot;")
+                                                       .Replace("\r\n", "<br/>")
+                                                        .Replace("\\r\\n", "<br/>")
+                                                       .Replace("\n", "<br/>")
+                                                       .Replace("\r", "<br/>"));
+
+                        sb.Append("\"");
+                        if (j != fields.Count - 1) sb.Append(",");
+                    }
+
+                    newrow["fields"] = sb.ToString();
+
+                }
+
+                return retvalue;
             }
-
-            return retvalue;
+            finally
+            {
+                reader.Dispose();
+                reader.Directory.Dispose();
+            }
         }
 
         #region windows service stuff

@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace NCIndex.Tests
@@ -16,6 +18,18 @@ namespace NCIndex.Tests
             service.Add("mls\tJOB1\tcity\tQuahog\tdescription\tsunny porch");
             service.Add("mls\tJOB2\tcity\tQuahog\tdescription\tdark cellar");
             Assert.Equal("JOB1", service.Found("porch"));
+        }
+
+        //each search maps the index's files; they must be released when it answers
+        [Fact]
+        public void SearchesReleaseTheIndexFiles()
+        {
+            service.Add("mls\tREL1\tcity\tReleaseton");
+            string index = Path.GetFullPath(Path.Combine(ServiceFixture.Folder, "index"));
+            Func<int> mapped = () => File.ReadAllLines("/proc/self/maps").Count(l => l.Contains(index));
+            int before = mapped();
+            for (int i = 0; i < 40; i++) Assert.Equal("REL1", service.Found("releaseton"));
+            Assert.True(mapped() < before + 20);
         }
 
         [Fact]
