@@ -64,8 +64,8 @@ namespace NCIndex
                     ConfigurationManager.AppSettings["NCTCPLogicURIBase"]);
                 serviceHost.Open();
 
-                Thread II = new Thread(InitServer);
-                II.Start();
+                Thread initThread = new Thread(InitServer);
+                initThread.Start();
             }
             catch (CommunicationException eC)
             {
