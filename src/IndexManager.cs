@@ -49,7 +49,7 @@ namespace NCIndex
                 nettcpbinding.ReceiveTimeout = new System.TimeSpan(1, 0, 0, 0);
                 nettcpbinding.SendTimeout = new System.TimeSpan(1, 0, 0, 0);
                 if (nettcpbinding.ReliableSession != null) nettcpbinding.ReliableSession.InactivityTimeout = new System.TimeSpan(1, 0, 0, 0);
-                nettcpbinding.MaxReceivedMessageSize = 2147483647;
+                nettcpbinding.MaxReceivedMessageSize = int.MaxValue;
                 readerquotas = new System.Xml.XmlDictionaryReaderQuotas();
                 readerquotas.MaxStringContentLength = int.MaxValue;
                 readerquotas.MaxDepth = int.MaxValue;
@@ -107,7 +107,7 @@ namespace NCIndex
             EventLog.WriteEntry("Application Error",
                        "Info: NCIndex memory dir loaded", EventLogEntryType.Information);
 
-            writer = new IndexWriter(FSDirectory.Open(INDEX_DIR),
+            writer = new IndexWriter(fsdir,
                     new IndexWriterConfig(LuceneVersion.LUCENE_48, new StandardAnalyzer(LuceneVersion.LUCENE_48)));
 
             EventLog.WriteEntry("Application Error",
@@ -161,10 +161,8 @@ namespace NCIndex
         private static void ProccessListingsFile(string filename)
         {
             string[] lines = System.IO.File.ReadAllLines(filename);
-            string line;
-            foreach (string s in lines)
+            foreach (string line in lines)
             {
-                line = s;
                 ProccessListingLine(line);
             }
             writer.Commit();
@@ -441,10 +439,8 @@ namespace NCIndex
                 }
                 else
                 {
-                    result = TopScoreDocCollector.Create(toshow, false);
-
                     Sort sort = new Sort(
-                        new SortField(sortby.ToLower(), SortFieldType.SINGLE, (sortorder.ToLower() == "_desc") ? true : false)
+                        new SortField(sortby.ToLower(), SortFieldType.SINGLE, sortorder.ToLower() == "_desc")
                         );
                     result = TopFieldCollector.Create(sort, toshow, false, false, false, false);
 
@@ -484,7 +480,7 @@ namespace NCIndex
                     for (int j = 0; j < fields.Count; j++)
                     {
 
-                        Field f = (Field)fields[j];
+                        IIndexableField f = fields[j];
 
                         sb.Append("\"");
                         sb.Append(f.Name);
